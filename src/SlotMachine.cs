@@ -325,7 +325,7 @@ namespace Engine
 
 			// Cleanup FS buffs, we need to make sure these get removed once they're never used.
 
-      List<Buff> stuckBuffs = null;
+      List<Buff> stuckBuffs = new List<Buff>();
 
 			List<Buff> buffsToDestroy = new List<Buff>();
       // Used-up melting sticky buffs and one-spin buffs from the last spin are removed before new
@@ -501,9 +501,8 @@ namespace Engine
         {
           for (int y = 0; y < visibleSymbols[x].Count; ++y)
           {
-            // stuckBuffs holds only the return of the last call in the loop, so a retry can only
-            // remove buffs from that list.
-            stuckBuffs = user.BuffManager.TryAddStickyWild(x, y, visibleSymbols[x][y], config.Name, config.BetResource);
+            // stuckBuffs gathers the buffs of every cell, so a retry can remove them all.
+            stuckBuffs.AddRange(user.BuffManager.TryAddStickyWild(x, y, visibleSymbols[x][y], config.Name, config.BetResource));
           }
         }
       }
@@ -521,7 +520,7 @@ namespace Engine
 				{
           for (int y = 0; y < visibleSymbols[x].Count; ++y)
           {
-						stuckBuffs = user.BuffManager.TryAddMeltingStickyWild(x, y, visibleSymbols[x][y], turnsCount, config.Name, config.BetResource, visibleSymbols[x].Count);
+						stuckBuffs.AddRange(user.BuffManager.TryAddMeltingStickyWild(x, y, visibleSymbols[x][y], turnsCount, config.Name, config.BetResource, visibleSymbols[x].Count));
 					}
 				}
 			}

@@ -180,4 +180,80 @@ namespace Engine.Config
     public int Attempt { get; set; }
     public string Result { get; set; }
   }
+
+  // Defines a quest from the Quests sheet
+  public class Quest
+  {
+    public Quest() {}
+
+    public string Name {get; set;}
+    public string Title {get; set;}
+    public string Description {get; set;}
+    public double ResourceTarget {get; set;} // How much of the tracked resource completes the quest
+    public string TrackedResource {get; set;}
+    public string ClearedResourceOnComplete {get; set;}
+    public double RewardCredits {get; set;}
+    public string RewardExpSize {get; set;}
+    public bool AllOrNothing {get; set;}
+  }
+
+  // The action names in the Achievements sheet
+  public enum AchievementAction
+  {
+    Spin,
+    Win,
+    FiveOfKind,
+    FreeSpin,
+    Collect,
+    BigWin,
+    MegaWin,
+    EpicWin
+  }
+
+  // Whether an achievement's progress is added to or replaced
+  public enum AchievementProgress
+  {
+    Increment,
+    Reset
+  }
+
+  // The reward types in the WheelRewards sheet
+  public enum WheelRewardType
+  {
+    SmallCredit,
+    MediumCredit,
+    LargeCredit,
+    MassiveCredit,
+    PlayerXP,
+    PlayerXP2,
+    FreeSpin,
+    BonusGame
+  }
+
+  // Whether a WheelFTUE row forces a wheel reward or a bonus game bundle
+  public enum WheelFTUEType
+  {
+    Wheel,
+    BonusGame
+  }
+
+  // One slot of the prize wheel, picked by Chance
+  public class WheelReward
+  {
+    public WheelReward() {}
+
+    public WheelRewardType RewardType {get; set;}
+    public double Chance {get; set;}
+    public int MaxSpins {get; set;}
+  }
+
+  // What each wheel reward pays at one player level
+  public class WheelRewardPayout
+  {
+    public WheelRewardPayout() {}
+
+    public int Level {get; set;}
+    public double LevelUpSpinReward {get; set;}
+    public Dictionary<WheelRewardType, double> RewardMap {get; set;}
+  }
 }
