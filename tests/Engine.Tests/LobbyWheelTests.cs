@@ -1,0 +1,39 @@
+using Engine.Config;
+using Engine.Machine;
+using Xunit;
+using static Engine.Tests.Workbook;
+
+namespace Engine.Tests;
+
+public class LobbyWheelTests
+{
+    [Fact]
+    public void Spin_PaysEachReward_WithFirstTimeRowsForcingResults()
+    {
+        var config = LoadGame(GameBook.Levels, GameBook.WheelRewards, GameBook.WheelRewardPayouts,
+            Sheet("WheelFTUE", Row("Type"), Row("Wheel", 2, "PlayerXP"), Row("Wheel", 3, "FreeSpin"), Row("Wheel", 4, "BonusGame"),
+                Row("Wheel", 5, "BonusGame"), Row("BonusGame", 1, "SlotB"), Row("BonusGame", 2, "SlotB"), Row(null)));
+        var bundles = new List<BundleDescription> { new BundleDescription { Name = "SlotA", Lobby = 1 }, new BundleDescription { Name = "SlotB", Lobby = 2 } };
+        var user = new User();
+        user.GetResource(LobbyWheelMachine.SpinAmountKey).Count = 3;
+        var wheel = new LobbyWheelMachine(config.WheelRewards, config.WheelRewardPayouts, bundles, user);
+
+        Assert.Equal(100, wheel.Spin().CreditGain);
+        Assert.Equal(50, wheel.Spin().PlayerXPGain);
+        Assert.Equal(50, user.Exp);
+        Assert.Equal(2, wheel.Spin().FreeSpinGain);
+        Assert.Equal(2, wheel.NumberOfSpins);
+
+        var newMachine = wheel.Spin();
+        Assert.True(newMachine.isNewMachine);
+        Assert.Equal("SlotB", newMachine.AwardedBundle.Name);
+        Assert.Equal(new[] { "SlotA", "SlotB" }, newMachine.PossibleBundles.Select(b => b.Name));
+        Assert.Equal(1, GameConfig.GetMachineXP(bundles[1], user));
+
+        var owned = wheel.Spin();
+        Assert.False(owned.isNewMachine);
+        Assert.Equal(40000, owned.CreditGain);
+        Assert.Equal(40100, user.Credits);
+        Assert.Null(wheel.Spin());
+    }
+}
