@@ -185,11 +185,11 @@ namespace Engine
 						{
 							// The centered pick on the losing side is used here, so the guess
 							// fails.
-							nextValue = PickFrom(hiValues, false);
+							nextValue = PickFrom(hiValues, true);
 						}
 						else
 						{
-							nextValue = PickFrom(lowValues, false);
+							nextValue = PickFrom(lowValues, true);
 						}
 					}
 				}

@@ -110,6 +110,7 @@ namespace Engine.Machine
 					User.Credits += res.CreditGain;
 					break;
 				case Engine.Config.WheelRewardType.PlayerXP:
+				case Engine.Config.WheelRewardType.PlayerXP2:
 					res.PlayerXPGain = payoutMap[reward.RewardType];
 					User.Exp += res.PlayerXPGain;
 					break;

@@ -27,7 +27,7 @@ public class GameConfigTests
         Assert.Equal(10, config.GetQuest("q1").ResourceTarget);
         Assert.Equal("Times", Assert.Single(config.Achievements).Target);
         Assert.Equal("BonusBuff", Assert.Single(config.AchievementGroupRewards).Type);
-        Assert.Equal(4, config.WheelRewards.Count);
+        Assert.Equal(5, config.WheelRewards.Count);
         Assert.Equal(2000, config.WheelRewardPayouts[1].RewardMap[WheelRewardType.MediumCredit]);
         Assert.Equal(WheelFTUEType.Wheel, Assert.Single(config.WheelFTUE).Type);
 

@@ -25,8 +25,12 @@ public class HiLoTests
         Assert.True(machine.GetNextValue(2, HiLoChoice.Hi, HiLoNextFilter.LogicalOrRandom, out next));
         Assert.True(machine.GetNextValue(2, HiLoChoice.Hi, HiLoNextFilter.LogicalOnlyCentered, out next));
         Assert.InRange(next, 4, 12);
-        // Three or fewer cards on the chosen side: the guess fails.
-        Assert.False(machine.GetNextValue(12, HiLoChoice.Hi, HiLoNextFilter.LogicalOnlyCentered, out next));
+        // Three or fewer cards on the chosen side: the guess fails, still with a centered card.
+        Assert.All(Enumerable.Range(0, 50), _ =>
+        {
+            Assert.False(machine.GetNextValue(12, HiLoChoice.Hi, HiLoNextFilter.LogicalOnlyCentered, out next));
+            Assert.InRange(next, 4, 11);
+        });
         Assert.True(machine.GetNextValue(7, HiLoChoice.None, HiLoNextFilter.Random, out next));
         Assert.NotEqual(7, next);
     }

@@ -11,16 +11,17 @@ public class LobbyWheelTests
     public void Spin_PaysEachReward_WithFirstTimeRowsForcingResults()
     {
         var config = LoadGame(GameBook.Levels, GameBook.WheelRewards, GameBook.WheelRewardPayouts,
-            Sheet("WheelFTUE", Row("Type"), Row("Wheel", 2, "PlayerXP"), Row("Wheel", 3, "FreeSpin"), Row("Wheel", 4, "BonusGame"),
-                Row("Wheel", 5, "BonusGame"), Row("BonusGame", 1, "SlotB"), Row("BonusGame", 2, "SlotB"), Row(null)));
+            Sheet("WheelFTUE", Row("Type"), Row("Wheel", 2, "PlayerXP"), Row("Wheel", 3, "PlayerXP2"), Row("Wheel", 4, "FreeSpin"),
+                Row("Wheel", 5, "BonusGame"), Row("Wheel", 6, "BonusGame"), Row("BonusGame", 1, "SlotB"), Row("BonusGame", 2, "SlotB"), Row(null)));
         var bundles = new List<BundleDescription> { new BundleDescription { Name = "SlotA", Lobby = 1 }, new BundleDescription { Name = "SlotB", Lobby = 2 } };
         var user = new User();
-        user.GetResource(LobbyWheelMachine.SpinAmountKey).Count = 3;
+        user.GetResource(LobbyWheelMachine.SpinAmountKey).Count = 4;
         var wheel = new LobbyWheelMachine(config.WheelRewards, config.WheelRewardPayouts, bundles, user);
 
         Assert.Equal(100, wheel.Spin().CreditGain);
-        Assert.Equal(50, wheel.Spin().PlayerXPGain);
-        Assert.Equal(50, user.Exp);
+        Assert.Equal(30, wheel.Spin().PlayerXPGain);
+        Assert.Equal(60, wheel.Spin().PlayerXPGain);
+        Assert.Equal(90, user.Exp);
         Assert.Equal(2, wheel.Spin().FreeSpinGain);
         Assert.Equal(2, wheel.NumberOfSpins);
 
