@@ -1,8 +1,8 @@
 namespace Engine
 {
 	/// <summary>
-	/// What Count of Symbol pays: Amount of the RewardType resource ("Credits" amounts are bet
-	/// multiples).
+	/// What Count of Symbol pays: Amount of the RewardType resource ("Credits" amounts of the
+	/// paytable are bet multiples).
 	/// </summary>
 	public class Payout
 	{
@@ -36,7 +36,7 @@ namespace Engine
 	}
 
 	/// <summary>
-	/// The payout of a resource drawn from the machine's loot table.
+	/// The payout of a resource drawn from the machine's loot table: a count, not a bet multiple.
 	/// </summary>
 	public class ResourceGrantPayout : Payout
 	{

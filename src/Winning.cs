@@ -1,7 +1,8 @@
 namespace Engine
 {
 	/// <summary>
-	/// A payout won in a spin, scaled by Multiplier.
+	/// A payout won in a spin, scaled by Multiplier. Only paytable credits (lines and scatters) are
+	/// also bet multiples; trades and loot grants report their own amount.
 	/// </summary>
 	public class Winning
 	{
@@ -21,7 +22,7 @@ namespace Engine
 			if (_resource == null)
 			{
 				double count = Payout.Amount * Multiplier;
-				if (Payout.RewardType == "Credits")
+				if (Payout.RewardType == "Credits" && (this is WinningLine || this is WinningScatter || this is WinningIndependantScatter))
 					count *= betAmount;
 				_resource = new Resource { Name = Payout.RewardType, Count = count };
 			}

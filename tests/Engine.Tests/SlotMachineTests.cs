@@ -107,18 +107,22 @@ public class SlotMachineTests
     {
         var config = Slot(Reel(B, A, B), Reel(B, A, B), Reel(B, A, B));
         config.ChanceOfResourceGrant = new LootTable { new WeightedResource { Count = 2, Weight = 1 }, new WeightedResource { Count = 5, Weight = 0 } };
-        config.ResourceGrantLootTable = new LootTable { new WeightedResource { Name = "Gems", Count = 3, Weight = 1 } };
+        config.ResourceGrantLootTable = new LootTable { new WeightedResource { Name = "Credits", Count = 3, Weight = 1 } };
         config.ResourceTrades = new List<ResourceTrade> { new ResourceTrade { SourceResource = new Resource { Name = "Gems", Count = 4 }, ResultResource = new Resource { Name = "Credits", Count = 100 } } };
         var user = Player();
+        user.GetResource("Gems").Count = 6;
 
-        var spin = new SlotMachine(config).Spin(1, user);
+        var spin = new SlotMachine(config).Spin(10, user);
 
         Assert.Equal("Credits", spin.Result.Winnings[0].Payout.RewardType);
         Assert.Equal(2, spin.Result.Winnings.OfType<ResourceGrant>().Count());
-        Assert.Equal(6, user.GetResource("GemsGranted").Count);
+        Assert.Equal(6, user.GetResource("CreditsGranted").Count);
         Assert.Equal(2, user.GetResource("Gems").Count);
-        Assert.Equal(1000 - 1 + 5 + 100, user.Credits);
+        Assert.Equal(1000 - 10 + 50 + 6 + 100, user.Credits);
         Assert.Single(spin.Result.Winnings.OfType<TradeResult>());
+        // Only the line is a bet multiple; the grants and the trade report their own amount.
+        Assert.Equal(50 + 3 + 3 + 100, Credits(spin));
+        Assert.Equal(new[] { -4d }, spin.AllWinnings().Where(r => r.Name == "Gems").Select(r => r.Count));
     }
 
     [Fact]
