@@ -700,11 +700,11 @@ public class GameConfig : BaseConfig
         if (MachineBetVariants.ConfigData.Count != variant) throw new InvalidProgramException("MachineBet Variant not in order in GameConfig");
         MachineBetVariants.ConfigData.Add(machineBets);
     }
-    public List<Bet> GetBetsForLevel(int level)
+    public List<Bet> GetBetsForLevel(int level, string column = "Default")
     {
-        // Only the column headed "Default" feeds this list. If that column is missing, the result
-        // is an empty list rather than null.
-        MachineBet x = this.MachineBets.Find(m => m.Name == "Default");
+        // Only the named column, "Default" unless a machine names its own, feeds this list. If that
+        // column is missing, the result is an empty list rather than null.
+        MachineBet x = this.MachineBets.Find(m => m.Name == column);
         if (x != null)
         {
             List<Bet> bets = x.Bets.FindAll(b => b.MinLevel <= level);

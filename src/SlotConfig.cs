@@ -117,13 +117,7 @@ namespace Engine
 		/// </summary>
 		public List<Bet> GetBetsForLevel(int level)
 		{
-			MachineBet machineBet = GameConfig.Instance.MachineBets.Find(m => m.Name == Name);
-			if (machineBet == null)
-				return new List<Bet>();
-
-			List<Bet> bets = machineBet.Bets.FindAll(b => b.MinLevel <= level);
-			bets.Sort((a, b) => a.BetAmount.CompareTo(b.BetAmount));
-			return bets;
+			return GameConfig.Instance.GetBetsForLevel(level, Name);
 		}
 	}
 }
