@@ -109,7 +109,8 @@ namespace Engine
 		}
 
 		/// <summary>
-		/// Fail forces the opposite side. The logical filters honour the guess only when more than
+		/// Fail forces the opposite side; when that side has no card, the next card ties the current
+		/// one, which is still a miss. The logical filters honour the guess only when more than
 		/// three cards remain on that side. Any other filter draws from every value except the
 		/// current one. The return value is whether the guess was right, and it is true when the
 		/// choice is neither Hi nor Low.
@@ -138,11 +139,11 @@ namespace Engine
 			{
 				if (userChoice == HiLoChoice.Low)
 				{
-					nextValue = PickFrom(hiValues);
+					nextValue = hiValues.Count > 0 ? PickFrom(hiValues) : currentValue;
 				}
 				else
 				{
-					nextValue = PickFrom(lowValues);
+					nextValue = lowValues.Count > 0 ? PickFrom(lowValues) : currentValue;
 				}
 			}
 			else if(filter == HiLoNextFilter.LogicalOrRandom || filter == HiLoNextFilter.LogicalOnlyCentered)

@@ -62,7 +62,8 @@ namespace Engine
 
     /// <summary>
     /// Only active achievements whose action and target both match are touched, so progress for
-    /// finished achievements is not changed.
+    /// finished achievements is not changed. Matching achievements share one progress resource,
+    /// so it is updated once.
     /// </summary>
     public void TriggerAchievement(AchievementAction action, string target, AchievementProgress progress, double amount, User user)
     {
@@ -85,6 +86,7 @@ namespace Engine
             string key = Achievement.GetResourceKey(action, target);
             user.Resources[key] = new Resource { Name = key, Count = amount };
           }
+          break;
         }
       }
     }
@@ -559,7 +561,8 @@ namespace Engine
         User = user
       };
 
-      // Retries skip managed mode and band handling so the replacement is a plain weighted spin.
+      // Retries skip managed mode and band handling so the replacement is a plain weighted spin;
+      // a simulation stays a simulation.
       if ((retryCount > 0) && (spin.Result.Winnings.Find(w => w.Payout.RewardType == "Credits") == null))
       {
         // Counts spins that reached the full retry depth of 30.
@@ -584,7 +587,7 @@ namespace Engine
 					stuckBuffs = null;
 				}
 
-				return Spin(bet, user, luckFactor, retryCount - 1, expMultiplier, verbose, false, false, false);
+				return Spin(bet, user, luckFactor, retryCount - 1, expMultiplier, verbose, false, false, simulationMode);
       }
 			// Decrement Buff counters
 			var validBuffs = user.BuffManager.GetValidActiveBuffs(config.Name, config.BetResource);
@@ -1140,7 +1143,8 @@ namespace Engine
         }
 			}
 
-			// This has to be done to ensure that winnings are shown with the biggest one at the top (sans credits)
+			// This has to be done to ensure that winnings are shown with the biggest one at the top (sans credits);
+			// other reward types follow in name order.
 			results.Winnings.Sort((a, b) =>
 														{
 															if (a.Payout.RewardType == b.Payout.RewardType)
@@ -1153,7 +1157,7 @@ namespace Engine
 															}
 															else
 															{
-																return 1;
+																return b.Payout.RewardType == "Credits" ? 1 : string.CompareOrdinal(a.Payout.RewardType, b.Payout.RewardType);
 															}
 														});
 

@@ -53,9 +53,10 @@ namespace Engine.Machine
 		
 		public Dictionary<Engine.Config.WheelRewardType, double> GetPayoutMap()
 		{
-			// Returns null when no payout row exists for the user's level. A credit, XP or
-			// free-spin reward would then throw in Spin.
-			Engine.Config.WheelRewardPayout payout = WheelPayouts.FirstOrDefault(p => p.Level == User.Level.LevelNum);
+			// The row for the user's level, or else the highest row below it. Returns null when no
+			// row is at or below the user's level; a credit, XP or free-spin reward would then
+			// throw in Spin.
+			Engine.Config.WheelRewardPayout payout = WheelPayouts.Where(p => p.Level <= User.Level.LevelNum).OrderByDescending(p => p.Level).FirstOrDefault();
 			if (payout == null)
 				return null;
 			
@@ -156,7 +157,7 @@ namespace Engine.Machine
 					if (reward_bundle == null && possibleBundles.Count > 0)
 					{
 						// Rolls of 0 to 69 give tier 1, 70 to 89 give tier 2, and 90 to 99 give
-						// tier 3. If that tier was not gathered, the bundle is null.
+						// tier 3. If that tier was not gathered, the highest gathered tier is used.
 						int roll = Rand.Next(0, 100);
 						int rarity_level = 1;
 						if (roll >= 90)
@@ -166,7 +167,7 @@ namespace Engine.Machine
 						else
 							rarity_level = 1;
 						
-						reward_bundle = possibleBundles.FirstOrDefault(b => b.Lobby == rarity_level);
+						reward_bundle = possibleBundles.LastOrDefault(b => b.Lobby <= rarity_level);
 					}
 					else if (reward_bundle != null)
 					{
@@ -178,9 +179,9 @@ namespace Engine.Machine
 					res.PossibleBundles = possibleBundles.ToArray();
 					
 					// A bundle the user has no machine experience for unlocks a new machine.
-					// Otherwise credits are paid by tier: 20000, 40000 for tier 2, or 75000 for
-					// tier 3.
-					if (GameConfig.GetMachineXP(reward_bundle, User) == 0)
+					// Otherwise, or when there is no bundle to award, credits are paid by tier:
+					// 20000, 40000 for tier 2, or 75000 for tier 3.
+					if (reward_bundle != null && GameConfig.GetMachineXP(reward_bundle, User) == 0)
 					{
 						string resourceKey = GameConfig.GetMachineXPResourceKey(reward_bundle);
 						User.UpdateResource(new Resource() { Name = resourceKey, Count = 1 });
@@ -189,9 +190,9 @@ namespace Engine.Machine
 					else
 					{
 						double credit_award = 20000;
-						if (reward_bundle.Lobby == 2)
+						if (reward_bundle?.Lobby == 2)
 							credit_award = 40000;
-						else if (reward_bundle.Lobby == 3)
+						else if (reward_bundle?.Lobby == 3)
 							credit_award = 75000;
 						
 						User.Credits += credit_award;

@@ -22,6 +22,9 @@ public class HiLoTests
         int next;
         Assert.False(machine.GetNextValue(5, HiLoChoice.Low, HiLoNextFilter.Fail, out next));
         Assert.InRange(next, 6, 14);
+        // No card on the forced side: the next card ties the current one, which still misses.
+        Assert.False(machine.GetNextValue(14, HiLoChoice.Low, HiLoNextFilter.Fail, out next));
+        Assert.Equal(14, next);
         Assert.True(machine.GetNextValue(2, HiLoChoice.Hi, HiLoNextFilter.LogicalOrRandom, out next));
         Assert.True(machine.GetNextValue(2, HiLoChoice.Hi, HiLoNextFilter.LogicalOnlyCentered, out next));
         Assert.InRange(next, 4, 12);

@@ -56,8 +56,8 @@ public class HighRollerTests
     public void HighRollerSpins_KeepDayAndWinStreaks()
     {
         LoadGame(GameBook.Levels, Sheet("Achievements", Row("Id"),
-            Row("days", 1, "T", "i", "d", "Spin", 9, "Days", 1), Row("lose", 1, "T", "i", "d", "Spin", 9, "Lose", 1),
-            Row("win", 1, "T", "i", "d", "Spin", 9, "Win", 1), Row("big", 1, "T", "i", "d", "BigWin", 9, null, 1)));
+            Row("days", 1, "T", "i", "d", "Spin", 9, "Days", 1), Row("days20", 1, "T", "i", "d", "Spin", 20, "Days", 1),
+            Row("lose", 1, "T", "i", "d", "Spin", 9, "Lose", 1), Row("win", 1, "T", "i", "d", "Spin", 9, "Win", 1), Row("big", 1, "T", "i", "d", "BigWin", 9, null, 1)));
         var config = HighRoller();
         config.BigWinThreshold = 5;
         config.MegaWinThreshold = 50;
@@ -82,6 +82,10 @@ public class HighRollerTests
         new SlotMachine(config).Spin(1, user);
         Assert.Equal(1, Progress("HRSpinDays"));
         Assert.Equal(0, Progress("HRSpinWin"));
+        Assert.Equal(1, Progress("HRSpinLose"));
+
+        // A retried simulation spin stays a simulation: no streak moves.
+        new SlotMachine(config).Spin(1, user, retryCount: 1, simulationMode: true);
         Assert.Equal(1, Progress("HRSpinLose"));
     }
 }

@@ -36,5 +36,16 @@ public class LobbyWheelTests
         Assert.Equal(40000, owned.CreditGain);
         Assert.Equal(40100, user.Credits);
         Assert.Null(wheel.Spin());
+
+        // Level 3 has no payout row, so the level-2 row pays. A bonus game rolls only tiers that
+        // have bundles, and pays tier-1 credits when there is no bundle to award.
+        user.Exp = 300;
+        user.GetResource(LobbyWheelMachine.SpinAmountKey).Count = 52;
+        Assert.Equal(1000, wheel.Spin().CreditGain);
+        var bonusOnly = new List<WheelReward> { new WheelReward { RewardType = WheelRewardType.BonusGame, Chance = 1 } };
+        var tierOne = new LobbyWheelMachine(bonusOnly, config.WheelRewardPayouts, bundles.Take(1).ToList(), user);
+        Assert.All(Enumerable.Range(0, 50), _ => Assert.Equal("SlotA", tierOne.Spin().AwardedBundle.Name));
+        var noTierOne = new LobbyWheelMachine(bonusOnly, config.WheelRewardPayouts, bundles.Skip(1).ToList(), user);
+        Assert.Equal(20000, noTierOne.Spin().CreditGain);
     }
 }
