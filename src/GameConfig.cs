@@ -704,10 +704,10 @@ public class GameConfig : BaseConfig
     {
         // Only the named column, "Default" unless a machine names its own, feeds this list. If that
         // column is missing, the result is an empty list rather than null.
-        MachineBet x = this.MachineBets.Find(m => m.Name == column);
-        if (x != null)
+        MachineBet machineBet = this.MachineBets.Find(m => m.Name == column);
+        if (machineBet != null)
         {
-            List<Bet> bets = x.Bets.FindAll(b => b.MinLevel <= level);
+            List<Bet> bets = machineBet.Bets.FindAll(b => b.MinLevel <= level);
             bets.Sort((a, b) => a.BetAmount.CompareTo(b.BetAmount));
             return bets;
         }

@@ -367,8 +367,8 @@ namespace Engine
 			if (managedMode)
       {
         // Spins not paid in credits skip the threshold counters and use only band weighting.
-        var upgradevaluestring = config.BetResource != "Credits";
-				weightedResultString = resultsCollection.GetResult(GetManagedResultType(user, ignoreManagedBands, upgradevaluestring), Rand);
+        var ignoreThresholdCounters = config.BetResource != "Credits";
+				weightedResultString = resultsCollection.GetResult(GetManagedResultType(user, ignoreManagedBands, ignoreThresholdCounters), Rand);
         predeterminedStopResult = weightedResultString.GetReelPositions();
       }
       
@@ -868,8 +868,8 @@ namespace Engine
         foreach (var reelSym in layout)
           totalWeight += reelSym.GetWeight(luckFactor);
 
-        int resultTest = pos % layout.GetTotalStops(luckFactor);
-        pos -= resultTest;
+        int reelStop = pos % layout.GetTotalStops(luckFactor);
+        pos -= reelStop;
         pos /= layout.GetTotalStops(luckFactor);
 
 
@@ -879,7 +879,7 @@ namespace Engine
           Symbol CurrentReelSymbol = null;
           // The digit is a weighted stop, turned into a symbol by walking weights, so heavy
           // symbols occupy several consecutive stops.
-          int randomizedShift = (resultTest + j) % totalWeight;
+          int randomizedShift = (reelStop + j) % totalWeight;
           foreach (var reelSym in layout)
           {
             randomizedShift -= reelSym.GetWeight(luckFactor);
@@ -1090,8 +1090,8 @@ namespace Engine
 									results.Winnings.Add(new WinningIndependantScatter( ) { Payout = result, Pos = new Point2(x, y), DoubleExpAdded = false, });
 									if (result.RewardType == "Exp")
 									{
-										var buffs = user.BuffManager.ActiveBuffs.Find(b => b is DoubleExpBuff);
-										if (buffs != null)
+										var doubleExpBuff = user.BuffManager.ActiveBuffs.Find(b => b is DoubleExpBuff);
+										if (doubleExpBuff != null)
 											results.Winnings.Add(new WinningIndependantScatter() { Payout = result, Pos = new Point2(x, y), DoubleExpAdded = true, });
 									}
 											
@@ -1104,7 +1104,7 @@ namespace Engine
       }
 
 			// Lets gather up the rest of the anticipations.
-			var scatPoss = new List<Point2>();
+			var scatterPositions = new List<Point2>();
 			foreach (var anticip in Config.Anticipation)
 			{ 
 				if (anticip is ScatterAnticipation)
@@ -1115,20 +1115,20 @@ namespace Engine
 					{
 						reels.AddRange(pos);
 					}
-					scatPoss.AddRange(scatPos);
+					scatterPositions.AddRange(scatPos);
 				}
 			}
 
 			// It should be fine for us to just store reel values and remove any duplicates.
-			var uRes = new List<int>();
+			var uniqueReels = new List<int>();
 			foreach (var res in reels)
 			{
 				// Reels are kept unique in first-seen order.
-				if (!uRes.Contains(res))
-					uRes.Add(res);
+				if (!uniqueReels.Contains(res))
+					uniqueReels.Add(res);
 			}
-			results.AnticipationReels = uRes;
-			results.AnticipatingSymbols = scatPoss;
+			results.AnticipationReels = uniqueReels;
+			results.AnticipatingSymbols = scatterPositions;
 
 			if (Config.ChanceOfResourceGrant != null)
 			{
