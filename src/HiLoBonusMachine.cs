@@ -84,7 +84,6 @@ namespace Engine
 		{
 			List<int> lowValues = new List<int>();
 			List<int> hiValues = new List<int>();
-			List<int> allOtherValues = new List<int>();
 
 			for (int i = 2; i < 15; i++)
 			{

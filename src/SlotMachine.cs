@@ -115,9 +115,8 @@ namespace Engine
     /// </summary>
     public ResultType GetManagedResultType(User user, bool ignoreManagedBands, bool ignoreThresholdCounters)
     {
-      bool bonusMode = false;
       // Bonus counters are only kept when the machine has a Bonus payout.
-      bonusMode = config.Payouts.Find(p => p.RewardType == "Bonus") != null;
+      bool bonusMode = config.Payouts.Find(p => p.RewardType == "Bonus") != null;
 
       if (!ignoreThresholdCounters)
       {
@@ -423,7 +422,7 @@ namespace Engine
 					// Indices wrap so visible rows past the end of the strip continue from its
 					// start.
 					int reelIndex = (landingIndex + i) % layout.Count;
-					CurrentReelSymbol = layout[(landingIndex + i) % layout.Count].Symbol;
+					CurrentReelSymbol = layout[reelIndex].Symbol;
 					var reel = layout[reelIndex];
 
 					if (CurrentReelSymbol != null)
@@ -595,7 +594,7 @@ namespace Engine
 			// the next spin removes those at zero.
 			foreach (var buff in validBuffs)
 			{
-				var msbuff = buff is MeltingStickySymbolBuff ? buff as MeltingStickySymbolBuff : null;
+				var msbuff = buff as MeltingStickySymbolBuff;
 				if (msbuff != null)
 				{
 					msbuff.TurnsRemaining -= 1;
